@@ -1,0 +1,122 @@
+using System.Collections.Generic;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.CodeAnalysis.CSharp;
+using static Microsoft.CodeAnalysis.CSharp.SyntaxFactory;
+
+namespace Sellerix.ByteParser.Generator
+{
+    public class InjectDataTypesGenerationRunner
+    {
+        private readonly GeneratorExecutionContext ExecutionContext;
+
+        public InjectDataTypesGenerationRunner(GeneratorExecutionContext executionContext)
+        {
+            ExecutionContext = executionContext;
+        }
+
+        /// <summary>
+        /// Yields the List- or Dictionary-constructed property types of a DTO, and nothing for
+        /// other TypeInfo kinds. A type used by two properties is yielded twice.
+        /// </summary>
+        private static IEnumerable<INamedTypeSymbol> GetDependencyCollection(
+            TypeInfo typeInfo,
+            INamedTypeSymbol listSymbol,
+            INamedTypeSymbol dictionarySymbol)
+        {
+            if (typeInfo is not DTOTypeInfo ddd)
+            {
+                yield break;
+            }
+
+            foreach (var it in ddd.Properties)
+            {
+                // Arrays, pointers and type parameters are not named types, so those properties
+                // are skipped.
+                if (it.PropertySymbol.Type is not INamedTypeSymbol propType)
+                {
+                    continue;
+                }
+
+                if (!propType.TypeArguments.IsDefaultOrEmpty)
+                {
+                    if (listSymbol.Equals(propType.OriginalDefinition, SymbolEqualityComparer.Default) ||
+                        dictionarySymbol.Equals(propType.OriginalDefinition, SymbolEqualityComparer.Default))
+                    {
+                        yield return propType;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Namespace A.B with type Foo gives A.B.DataTypes.FooDataType, and the global namespace
+        /// gives DataTypes.FooDataType.
+        /// </summary>
+        private static QualifiedNameSyntax GetTypeName(TypeInfo typeInfo)
+        {
+            QualifiedNameSyntax name;
+
+            var symbol = typeInfo.TypeSymbol;
+            if (!symbol.ContainingNamespace.IsGlobalNamespace)
+            {
+                var namespaceParts = new List<string>(symbol.ContainingNamespace.ToDisplayString().Split('.'))
+                {
+                    "DataTypes",
+                    symbol.Name + "DataType"
+                };
+
+                // The list holds at least three parts here, so indexes 0 and 1 are in range.
+                name = QualifiedName(IdentifierName(namespaceParts[0]), IdentifierName(namespaceParts[1]));
+                for (var i = 2; i < namespaceParts.Count; i++)
+                {
+                    name = QualifiedName(name, IdentifierName(namespaceParts[i]));
+                }
+            }
+            else
+            {
+                name = QualifiedName(IdentifierName("DataTypes"), IdentifierName(symbol.Name + "DataType"));
+            }
+
+            return name;
+        }
+
+        /// <summary>
+        /// Namespaces come back outermost first. The path is overwritten at each enclosing type on
+        /// the way up, so it ends as the outermost class, struct or record.
+        /// </summary>
+        private static (List<string> NamesapceOfMethod, string PathToType)
+            GetNamespaceAndType(MethodDeclarationSyntax method)
+        {
+            var namesapce = new List<string>();
+            var path = "";
+            for (var node = (SyntaxNode?)method; node != null; node = node.Parent)
+            {
+                switch (node)
+                {
+                    case NamespaceDeclarationSyntax ns:
+                        // ToFullString keeps trivia, so entries may carry whitespace or comments.
+                        namesapce.Insert(0, ns.Name.ToFullString());
+                        break;
+
+                    case ClassDeclarationSyntax cds:
+                        var className = cds.Identifier.ValueText;
+                        path = $"{cds.Modifiers.ToFullString()} class {className} {cds.TypeParameterList?.ToFullString()}";
+                        break;
+
+                    case StructDeclarationSyntax sds:
+                        var name = sds.Identifier.ValueText;
+                        path = $"{sds.Modifiers.ToFullString()} struct {name} {sds.TypeParameterList?.ToFullString()}";
+                        break;
+
+                    case RecordDeclarationSyntax rds:
+                        var recordName = rds.Identifier.ValueText;
+
+                        path = $"{rds.Modifiers.ToFullString()} record {recordName} {rds.TypeParameterList?.ToFullString()}";
+                        break;
+                }
+            }
+            return (namesapce, path);
+        }
+    }
+}
