@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Collections.Immutable;
 using Microsoft.CodeAnalysis;
 
 namespace Sellerix.ByteParser.Generator
@@ -29,6 +31,29 @@ namespace Sellerix.ByteParser.Generator
             EnumDataTypeGenerator = new EnumDataTypeGenerator();
 
             ExecutionContext = executionContext;
+        }
+
+        /// <summary>
+        /// Adds one data type source for each type. A type named twice arrives as two equal-looking
+        /// records, so only its first is emitted.
+        /// </summary>
+        public void GenerateDataTyped(ImmutableArray<TypeInfo> types)
+        {
+            var hintNames = new HashSet<string>();
+            foreach (var typeInfo in types)
+            {
+                var hintName = $"{typeInfo.TypeSymbol.ToDisplayString()}DataType.g.cs";
+                if (!hintNames.Add(hintName))
+                    continue;
+
+                IDataTypeGenerator generator = typeInfo switch
+                {
+                    EnumTypeInfo => EnumDataTypeGenerator,
+                    DTOTypeInfo { TypeSymbol.IsValueType: true } => BaseDTOValueTypeDataTypeGenerator,
+                    _ => BaseDTORefDataTypeGenerator
+                };
+                ExecutionContext.AddSource(hintName, generator.Generate(typeInfo));
+            }
         }
     }
 }

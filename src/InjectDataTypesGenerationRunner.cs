@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.CSharp;
@@ -13,6 +15,57 @@ namespace Sellerix.ByteParser.Generator
         public InjectDataTypesGenerationRunner(GeneratorExecutionContext executionContext)
         {
             ExecutionContext = executionContext;
+        }
+
+        /// <summary>
+        /// Implements each method so that it registers the data types of its group, and the list
+        /// and dictionary data types that their members need.
+        /// </summary>
+        public void Generate(ImmutableDictionary<MethodDeclarationSyntax, List<TypeInfo>> injectTypes)
+        {
+            var listSymbol = ExecutionContext.Compilation.GetTypeByMetadataName("System.Collections.Generic.List`1");
+            var dictionarySymbol = ExecutionContext.Compilation.GetTypeByMetadataName("System.Collections.Generic.Dictionary`2");
+
+            foreach (var methodAndTypes in injectTypes)
+            {
+                var method = methodAndTypes.Key;
+                var statements = new List<string>();
+                foreach (var typeInfo in methodAndTypes.Value)
+                {
+                    statements.Add(InjectStatement(GetTypeName(typeInfo)));
+                    foreach (var collection in GetDependencyCollection(typeInfo, listSymbol, dictionarySymbol))
+                    {
+                        var dataTypeName = collection.TypeArguments.Length == 1 ? "ListDataType" : "DictionaryDataType";
+                        var typeArguments = collection.TypeArguments.Select(t => t.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat));
+                        statements.Add(InjectStatement(ParseTypeName($"global::Sellerix.ByteParser.DataTypes.Generic.{dataTypeName}<{string.Join(", ", typeArguments)}>")));
+                    }
+                }
+
+                var (namespaces, pathToType) = GetNamespaceAndType(method);
+                var fileWriter = new FileWriter();
+                foreach (var namespaceName in namespaces)
+                    fileWriter.BeginNamespace(namespaceName.Trim());
+                fileWriter.BeginType(pathToType.Trim());
+                fileWriter.BeginMethod($"{method.Modifiers} {method.ReturnType} {method.Identifier.ValueText}()");
+                foreach (var statement in statements.Distinct())
+                    fileWriter.WriteLine(statement);
+                fileWriter.EndMethod();
+                fileWriter.EndType();
+                foreach (var _ in namespaces)
+                    fileWriter.EndNamespace();
+
+                var methodSymbol = ExecutionContext.Compilation.GetSemanticModel(method.SyntaxTree).GetDeclaredSymbol(method);
+                ExecutionContext.AddSource($"{methodSymbol.ContainingType.ToDisplayString()}.{methodSymbol.Name}.g.cs", fileWriter.ToString());
+            }
+        }
+
+        private static string InjectStatement(TypeSyntax dataType)
+        {
+            return ExpressionStatement(
+                    InvocationExpression(ParseName("global::Sellerix.ByteParser.BaseLibrary.Inject"))
+                        .AddArgumentListArguments(Argument(ObjectCreationExpression(dataType).WithArgumentList(ArgumentList()))))
+                .NormalizeWhitespace()
+                .ToFullString();
         }
 
         /// <summary>
