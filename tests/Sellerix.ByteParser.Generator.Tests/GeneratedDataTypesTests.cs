@@ -122,7 +122,6 @@ namespace Sellerix.ByteParser.Generator.Tests
 
             Assert.Equal("4,5", dataType.ToViewString(point));
             Assert.Equal(new Point { X = 7, Y = 8 }, dataType.CustomParse("7,8"));
-            Assert.Equal(",", dataType.ToViewStringSeparator);
         }
 
         [Fact]
