@@ -19,8 +19,6 @@ namespace Sellerix.ByteParser.DataTypes.Generic
 
         public override Dictionary<TKey, TValue> CustomParse(string value) => Serializer.Deserialize<Dictionary<TKey, TValue>>(value);
 
-        public override string ToViewString(Dictionary<TKey, TValue> data) => Serializer.Serialize(data);
-
         protected override Dictionary<TKey, TValue> Read(ref DataReader reader)
         {
             var count = DataTypesSize.ReadSize(ref reader);

@@ -16,8 +16,6 @@ namespace Sellerix.ByteParser.DataTypes.Generic
 
         public override List<T> CustomParse(string value) => Serializer.Deserialize<List<T>>(value);
 
-        public override string ToViewString(List<T> data) => Serializer.Serialize(data);
-
         protected override List<T> Read(ref DataReader reader)
         {
             var count = DataTypesSize.ReadSize(ref reader);
