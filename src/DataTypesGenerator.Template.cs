@@ -19,9 +19,8 @@ namespace Sellerix.ByteParser.Generator
                 return "";
             }
 
-            // Members use the bare enum name. It resolves because the generated namespace is
-            // nested in the enum's own namespace; for example, App.Models.Color gives
-            // App.Models.DataTypes.ColorDataType.
+            // Members use the enum's full name, so an enum nested in a class resolves too; for
+            // example, App.Models.Color gives App.Models.DataTypes.ColorDataType.
             return ($@"using System;
 using Sellerix.Extensions;
 using Sellerix.ByteParser;
@@ -36,31 +35,31 @@ namespace {GetNameSpace(typeSymbol)}
         private readonly {InnerDataTypeType(typeSymbol)} _underlyingDataType = {InnerDataTypeCreator(typeSymbol)};
 
         /// <inheritdoc />
-        public override {typeSymbol.Name} DefaultObject => default;
+        public override {typeSymbol.ToDisplayString()} DefaultObject => default;
 
         /// <inheritdoc />
         public override byte Size => _underlyingDataType.Size;
 
         /// <inheritdoc />
-        public override {typeSymbol.Name} CustomParse(string value)
+        public override {typeSymbol.ToDisplayString()} CustomParse(string value)
         {{
-            return value.ParseToEnum<{typeSymbol.Name}>();
+            return value.ParseToEnum<{typeSymbol.ToDisplayString()}>();
         }}
 
         /// <inheritdoc />
-        protected override {typeSymbol.Name} Read(ref DataReader reader)
+        protected override {typeSymbol.ToDisplayString()} Read(ref DataReader reader)
         {{
-            return ({typeSymbol.Name})_underlyingDataType.ReadData(ref reader);
+            return ({typeSymbol.ToDisplayString()})_underlyingDataType.ReadData(ref reader);
         }}
 
         /// <inheritdoc />
-        public override void WriteData(ref DataWriter writer, {typeSymbol.Name} data)
+        public override void WriteData(ref DataWriter writer, {typeSymbol.ToDisplayString()} data)
         {{
             _underlyingDataType.WriteData(ref writer, ({underlyingType.ToDisplayString()})data);
         }}
 
         /// <inheritdoc />
-        public override bool IsObjectsChanged({typeSymbol.Name} old, {typeSymbol.Name} @new)
+        public override bool IsObjectsChanged({typeSymbol.ToDisplayString()} old, {typeSymbol.ToDisplayString()} @new)
         {{
             return old != @new;
         }}

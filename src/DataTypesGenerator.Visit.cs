@@ -52,7 +52,7 @@ namespace Sellerix.ByteParser.Generator
 
                     foreach (var typesInNamespace in mainState.receiver.TypesInNamespaces)
                     {
-                        if (!typesInNamespace.Key.StartsWith(searchNamespace))
+                        if (typesInNamespace.Key != searchNamespace && !typesInNamespace.Key.StartsWith(searchNamespace + "."))
                             continue;
 
                         foreach (var declaration in typesInNamespace.Value)

@@ -147,8 +147,8 @@ namespace Sellerix.ByteParser.Generator
         }
 
         /// <summary>
-        /// Scans metadata references and source project references for types whose namespace starts
-        /// with searchNamespace, so sub-namespaces match too. Types from project references are
+        /// Scans metadata references and source project references for types whose namespace is
+        /// searchNamespace or one of its sub-namespaces. Types from project references are
         /// only gathered by the walker and are resolved after the reference loop.
         /// </summary>
         private static void SearchTypesInNamespace(string searchNamespace, ref CollectorState mainState, ref MethodContext methodState, ref InjectState propertyState)
@@ -178,7 +178,7 @@ namespace Sellerix.ByteParser.Generator
                                 var typeDefinition = metadataReader.GetTypeDefinition(typeDefinitionHandle);
 
                                 string containingNamespace = metadataReader.GetString(typeDefinition.Namespace);
-                                if (containingNamespace.StartsWith(searchNamespace))
+                                if (containingNamespace == searchNamespace || containingNamespace.StartsWith(searchNamespace + "."))
                                 {
                                     // Metadata names keep the arity suffix of generic types, as
                                     // GetTypeByMetadataName expects. Such types are dropped later
@@ -209,7 +209,7 @@ namespace Sellerix.ByteParser.Generator
 
             foreach (var typesInNamespace in walker.TypesInNamespaces)
             {
-                if (typesInNamespace.Key.StartsWith(searchNamespace))
+                if (typesInNamespace.Key == searchNamespace || typesInNamespace.Key.StartsWith(searchNamespace + "."))
                 {
                     foreach (var typeName in typesInNamespace.Value)
                     {

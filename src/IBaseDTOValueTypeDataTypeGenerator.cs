@@ -111,14 +111,17 @@ namespace Sellerix.ByteParser.Generator
             fileWriter.BeginMethod($"public override {typeInfo.TypeSymbol.Name} CustomParse(string value)");
             if (properties.Length != 0)
             {
-                // Empty entries are removed, so an empty field makes the following values shift
-                // left and can leave too few parts for the indexes below.
-                fileWriter.WriteLine("var strings = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);");
+                // Empty entries are kept, so an empty field stays in its place.
+                fileWriter.WriteLine("var strings = value.Split(new[] { ',' }, StringSplitOptions.None);");
+                fileWriter.WriteLine("var part = 0;");
                 for (var index = 0; index < properties.Length; index++)
                 {
-                    // Part i goes to property i, so the text has to follow the same property order
-                    // as ToViewString.
-                    fileWriter.WriteLine($"var local{index} = {datatypesNames[index]}.CustomParse(strings[{index}]);");
+                    // Parts go to the properties in order, so the text has to follow the same
+                    // property order as ToViewString. A nested value DTO takes as many parts as its
+                    // own view string has.
+                    fileWriter.WriteLine($"var width{index} = {datatypesNames[index]} is IBaseDTOValueDataType ? ({datatypesNames[index]}.ToViewString({datatypesNames[index]}.DefaultObject) ?? \"\").Split(',').Length : 1;");
+                    fileWriter.WriteLine($"var local{index} = {datatypesNames[index]}.CustomParse(string.Join(\",\", strings, part, width{index}));");
+                    fileWriter.WriteLine($"part += width{index};");
                 }
                 if (typeInfo.ConctructorToProperties.Length == 0)
                 {

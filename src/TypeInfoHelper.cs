@@ -32,7 +32,7 @@ namespace Sellerix.ByteParser.Generator
             {
                 // propToCtor is empty when no public constructor matched every member, and then
                 // the constructor index is null.
-                propertyInfo[i] = new PropertyInfo(properties[i].PropertySymbol, propToCtor.Length == 0 ? (int?)null : propToCtor[i], properties[i].Order, properties[i].IsRequired);
+                propertyInfo[i] = new PropertyInfo(properties[i].PropertySymbol, propToCtor.Length == 0 ? (int?)null : Array.IndexOf(propToCtor, i), properties[i].Order, properties[i].IsRequired);
             }
             // A matched mapping always has properties.Length entries. With zero members both
             // lengths are 0, so the type counts as fully constructor-filled.
@@ -174,10 +174,11 @@ namespace Sellerix.ByteParser.Generator
                             }
                             allParamters &= paramterFound;
                         }
-                        // The mapping is published only when every parameter found a member.
+                        // The mapping is published only when every parameter found a member. A copy
+                        // is published, since later constructors reuse the array.
                         if (allParamters)
                         {
-                            propToCtor = mapping;
+                            propToCtor = mapping.ToArray();
                         }
                     }
                 }

@@ -43,6 +43,7 @@ namespace Sellerix.ByteParser.Generator.Tests
             Assert.Equal(BitConverter.GetBytes(5_000_000_000L), Write(dataType, Level.High));
             Assert.Equal(Level.High, RoundTrip(dataType, Level.High));
             Assert.Equal(Shade.Green, new Catalog.Models.DataTypes.ShadeDataType().CustomParse("Green"));
+            Assert.Equal(Settings.Mode.On, RoundTrip(new Catalog.Other.DataTypes.ModeDataType(), Settings.Mode.On));
         }
 
         [Fact]
@@ -122,6 +123,9 @@ namespace Sellerix.ByteParser.Generator.Tests
 
             Assert.Equal("4,5", dataType.ToViewString(point));
             Assert.Equal(new Point { X = 7, Y = 8 }, dataType.CustomParse("7,8"));
+            var label = new Label { Text = "", At = point };
+            var labelDataType = new Catalog.Models.Extra.DataTypes.LabelDataType();
+            Assert.Equal(label, labelDataType.CustomParse(labelDataType.ToViewString(label)));
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Sellerix.Types.Interfaces;
 [assembly: GenerateDataType(typeof(Catalog.Other.Level))]
 [assembly: GenerateDataType("Catalog.Models")]
 [assembly: GenerateDataType(typeof(Catalog.Models.Item))]
+[assembly: GenerateDataType(typeof(Catalog.Other.Settings.Mode))]
 
 namespace Catalog.Other
 {
@@ -13,6 +14,15 @@ namespace Catalog.Other
     {
         Low,
         High = 5_000_000_000
+    }
+
+    public static class Settings
+    {
+        public enum Mode : short
+        {
+            Off,
+            On = 300
+        }
     }
 
     public static partial class Registry
@@ -58,6 +68,10 @@ namespace Catalog.Models
             Left = left;
         }
 
+        public Pair(string left, string note) : this(0, left)
+        {
+        }
+
         [DataMember(Order = 0)]
         public string Left { get; }
 
@@ -81,5 +95,8 @@ namespace Catalog.Models.Extra
     {
         [DataMember(Order = 0)]
         public string Text { get; set; }
+
+        [DataMember(Order = 1)]
+        public Point At { get; set; }
     }
 }
