@@ -37,7 +37,7 @@ namespace Sellerix.ByteParser.Generator
         /// Adds one data type source for each type. A type named twice arrives as two equal-looking
         /// records, so only its first is emitted.
         /// </summary>
-        public void GenerateDataTyped(ImmutableArray<TypeInfo> types)
+        public void GenerateDataTypes(ImmutableArray<TypeInfo> types)
         {
             var hintNames = new HashSet<string>();
             foreach (var typeInfo in types)

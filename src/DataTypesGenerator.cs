@@ -35,7 +35,7 @@ namespace Sellerix.ByteParser.Generator
             context.CancellationToken.ThrowIfCancellationRequested();
 
             var generationRunner = new DataTypesGenerationRunner(context);
-            generationRunner.GenerateDataTyped(generatorInfo.TypesToDataTypes);
+            generationRunner.GenerateDataTypes(generatorInfo.TypesToDataTypes);
 
             // Runs after the data-type pass. Inject groups hold the same TypeInfo objects that are
             // already in TypesToDataTypes.

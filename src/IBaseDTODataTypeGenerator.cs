@@ -29,27 +29,27 @@ namespace Sellerix.ByteParser.Generator
             fileWriter.BeginType($"public class {ClassName(t)} : {baseTypeAndInterfaces}");
             // Must run first: the returned per-property field names are passed to every member
             // emitted after it.
-            var dataypesNames = WriteDataTypesFields(t, fileWriter);
+            var datatypesNames = WriteDataTypesFields(t, fileWriter);
             fileWriter.EmptyLine();
             WritePropertiesCount(t, fileWriter);
             fileWriter.EmptyLine();
             WriteSizeProperty(t, fileWriter);
             fileWriter.EmptyLine();
-            WriteDefaultObjectProperty(t, fileWriter, dataypesNames);
+            WriteDefaultObjectProperty(t, fileWriter, datatypesNames);
             fileWriter.EmptyLine();
-            WriteWriteDataMethod(t, fileWriter, dataypesNames);
+            WriteWriteDataMethod(t, fileWriter, datatypesNames);
             fileWriter.EmptyLine();
-            WriteReadMethod(t, fileWriter, dataypesNames);
+            WriteReadMethod(t, fileWriter, datatypesNames);
             fileWriter.EmptyLine();
-            WriteCustomParse(t, fileWriter, dataypesNames);
+            WriteCustomParse(t, fileWriter, datatypesNames);
             fileWriter.EmptyLine();
-            WriteIsObjectsChanged(t, fileWriter, dataypesNames);
+            WriteIsObjectsChanged(t, fileWriter, datatypesNames);
             fileWriter.EmptyLine();
-            WriteToViewString(t, fileWriter, dataypesNames);
+            WriteToViewString(t, fileWriter, datatypesNames);
             fileWriter.EmptyLine();
-            WriteToEditString(t, fileWriter, dataypesNames);
+            WriteToEditString(t, fileWriter, datatypesNames);
             fileWriter.EmptyLine();
-            WriteAdditionalMembers(t, fileWriter, dataypesNames);
+            WriteAdditionalMembers(t, fileWriter, datatypesNames);
             fileWriter.EndType();
 
             fileWriter.EndNamespace();
@@ -59,14 +59,14 @@ namespace Sellerix.ByteParser.Generator
 
         protected string[] GetBaseTypeAndInterfaces(INamedTypeSymbol typeSymbol)
         {
-            var implementedInterfaces = GetImplementadInterfaces();
+            var implementedInterfaces = GetImplementedInterfaces();
             var baseTypes = new[]{$"BaseDataType<{typeSymbol.Name}>", "IBaseDTODataType"};
             // Only the two fixed base entries are used when a subclass adds no interfaces, so no
             // trailing comma appears in the class header.
             return implementedInterfaces.Length == 0 ? baseTypes : baseTypes.Concat(implementedInterfaces).ToArray();
         }
 
-        protected virtual string[] GetImplementadInterfaces() => Array.Empty<string>();
+        protected virtual string[] GetImplementedInterfaces() => Array.Empty<string>();
 
         protected static readonly string[] DefaultImplementedInterface = {""};
 
@@ -161,7 +161,7 @@ namespace Sellerix.ByteParser.Generator
 
                 // Without a constructor mapping the object is built with an initializer, so every
                 // property needs an accessible setter.
-                if (typeInfo.ConctructorToProperties.Length == 0)
+                if (typeInfo.ConstructorToProperties.Length == 0)
                 {
                     fileWriter.WriteLine($"return new {typeInfo.TypeSymbol.Name}");
                     fileWriter.WriteLine("{");
@@ -175,13 +175,13 @@ namespace Sellerix.ByteParser.Generator
                 else
                 {
                     fileWriter.Write($"return new {typeInfo.TypeSymbol.Name}(");
-                    // ConctructorToProperties holds property indexes in argument order; for [2, 0]
+                    // ConstructorToProperties holds property indexes in argument order; for [2, 0]
                     // the call becomes new T(local2, local0).
-                    for (var i = 0; i < typeInfo.ConctructorToProperties.Length - 1; i++)
+                    for (var i = 0; i < typeInfo.ConstructorToProperties.Length - 1; i++)
                     {
-                        fileWriter.Write($"local{typeInfo.ConctructorToProperties[i]}, ");
+                        fileWriter.Write($"local{typeInfo.ConstructorToProperties[i]}, ");
                     }
-                    fileWriter.WriteLine($"local{typeInfo.ConctructorToProperties[^1]});");
+                    fileWriter.WriteLine($"local{typeInfo.ConstructorToProperties[^1]});");
                 }
             }
             else

@@ -112,7 +112,7 @@ namespace Sellerix.ByteParser.Generator
                 fileWriter.WriteLine("    reader.Position = startPosition + size;");
 
                 
-                if (typeInfo.ConctructorToProperties.Length == 0)
+                if (typeInfo.ConstructorToProperties.Length == 0)
                 {
                     fileWriter.WriteLine($"return new {typeInfo.TypeSymbol.Name}");
                     fileWriter.WriteLine("{");
@@ -126,11 +126,11 @@ namespace Sellerix.ByteParser.Generator
                 else
                 {
                     fileWriter.Write($"return new {typeInfo.TypeSymbol.Name}(");
-                    for (var i = 0; i < typeInfo.ConctructorToProperties.Length - 1; i++)
+                    for (var i = 0; i < typeInfo.ConstructorToProperties.Length - 1; i++)
                     {
-                        fileWriter.Write($"local{typeInfo.ConctructorToProperties[i]}, ");
+                        fileWriter.Write($"local{typeInfo.ConstructorToProperties[i]}, ");
                     }
-                    fileWriter.WriteLine($"local{typeInfo.ConctructorToProperties[^1]});");
+                    fileWriter.WriteLine($"local{typeInfo.ConstructorToProperties[^1]});");
                 }
             }
             else

@@ -9,7 +9,7 @@ namespace Sellerix.ByteParser.Generator
     /// </summary>
     public class IBaseDTOValueTypeDataTypeGenerator : IBaseDTODataTypeGenerator
     {
-        protected override string[] GetImplementadInterfaces() => new[] {"IBaseDTOValueDataType"};
+        protected override string[] GetImplementedInterfaces() => new[] {"IBaseDTOValueDataType"};
 
         protected override void WriteWriteDataMethod(DTOTypeInfo typeInfo, FileWriter fileWriter, string[] datatypesNames)
         {
@@ -53,7 +53,7 @@ namespace Sellerix.ByteParser.Generator
                     fileWriter.WriteLine($"var local{index} = {datatypesNames[index]}.ReadData(ref reader);");
                 }
 
-                if (typeInfo.ConctructorToProperties.Length == 0)
+                if (typeInfo.ConstructorToProperties.Length == 0)
                 {
                     fileWriter.WriteLine($"return new {typeInfo.TypeSymbol.Name}");
                     fileWriter.WriteLine("{");
@@ -67,11 +67,11 @@ namespace Sellerix.ByteParser.Generator
                 else
                 {
                     fileWriter.Write($"return new {typeInfo.TypeSymbol.Name}(");
-                    for (var i = 0; i < typeInfo.ConctructorToProperties.Length - 1; i++)
+                    for (var i = 0; i < typeInfo.ConstructorToProperties.Length - 1; i++)
                     {
-                        fileWriter.Write($"local{typeInfo.ConctructorToProperties[i]}, ");
+                        fileWriter.Write($"local{typeInfo.ConstructorToProperties[i]}, ");
                     }
-                    fileWriter.WriteLine($"local{typeInfo.ConctructorToProperties[^1]});");
+                    fileWriter.WriteLine($"local{typeInfo.ConstructorToProperties[^1]});");
                 }
             }
             else
@@ -123,7 +123,7 @@ namespace Sellerix.ByteParser.Generator
                     fileWriter.WriteLine($"var local{index} = {datatypesNames[index]}.CustomParse(string.Join(\",\", strings, part, width{index}));");
                     fileWriter.WriteLine($"part += width{index};");
                 }
-                if (typeInfo.ConctructorToProperties.Length == 0)
+                if (typeInfo.ConstructorToProperties.Length == 0)
                 {
                     fileWriter.WriteLine($"return new {typeInfo.TypeSymbol.Name}");
                     fileWriter.WriteLine("{");
@@ -137,11 +137,11 @@ namespace Sellerix.ByteParser.Generator
                 else
                 {
                     fileWriter.Write($"return new {typeInfo.TypeSymbol.Name}(");
-                    for (var i = 0; i < typeInfo.ConctructorToProperties.Length - 1; i++)
+                    for (var i = 0; i < typeInfo.ConstructorToProperties.Length - 1; i++)
                     {
-                        fileWriter.Write($"local{typeInfo.ConctructorToProperties[i]}, ");
+                        fileWriter.Write($"local{typeInfo.ConstructorToProperties[i]}, ");
                     }
-                    fileWriter.WriteLine($"local{typeInfo.ConctructorToProperties[^1]});");
+                    fileWriter.WriteLine($"local{typeInfo.ConstructorToProperties[^1]});");
                 }
             }
             else

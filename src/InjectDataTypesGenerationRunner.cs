@@ -138,10 +138,10 @@ namespace Sellerix.ByteParser.Generator
         /// Namespaces come back outermost first. The path is overwritten at each enclosing type on
         /// the way up, so it ends as the outermost class, struct or record.
         /// </summary>
-        private static (List<string> NamesapceOfMethod, string PathToType)
+        private static (List<string> NamespacesOfMethod, string PathToType)
             GetNamespaceAndType(MethodDeclarationSyntax method)
         {
-            var namesapce = new List<string>();
+            var namespaces = new List<string>();
             var path = "";
             for (var node = (SyntaxNode?)method; node != null; node = node.Parent)
             {
@@ -149,7 +149,7 @@ namespace Sellerix.ByteParser.Generator
                 {
                     case NamespaceDeclarationSyntax ns:
                         // ToFullString keeps trivia, so entries may carry whitespace or comments.
-                        namesapce.Insert(0, ns.Name.ToFullString());
+                        namespaces.Insert(0, ns.Name.ToFullString());
                         break;
 
                     case ClassDeclarationSyntax cds:
@@ -169,7 +169,7 @@ namespace Sellerix.ByteParser.Generator
                         break;
                 }
             }
-            return (namesapce, path);
+            return (namespaces, path);
         }
     }
 }

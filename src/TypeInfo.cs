@@ -18,7 +18,7 @@ namespace Sellerix.ByteParser.Generator
         PropertyInfo[] Properties,
         bool HasDefaultConstructor,
         bool SupportGeneratedDataType,
-        int[] ConctructorToProperties) : TypeInfo(TypeSymbol, SupportGeneratedDataType);
+        int[] ConstructorToProperties) : TypeInfo(TypeSymbol, SupportGeneratedDataType);
 
     /// <summary>
     /// DTO with enum as type

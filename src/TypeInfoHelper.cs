@@ -41,7 +41,7 @@ namespace Sellerix.ByteParser.Generator
             return new DTOTypeInfo(namedTypeSymbol, propertyInfo, defaultCtor != null, supportedByGenerator, propToCtor);
         }
 
-        private static bool SupportedByGenerator(PropertyAttributeInfo[] properties, bool hasDefaultConstuctor, bool hasConstructorThatFillAllProperties)
+        private static bool SupportedByGenerator(PropertyAttributeInfo[] properties, bool hasDefaultConstructor, bool hasConstructorThatFillAllProperties)
         {
             // Every member must have a public getter, whichever construction path is used.
             if (properties.Any(p => !p.PublicGet))
@@ -52,7 +52,7 @@ namespace Sellerix.ByteParser.Generator
             {
                 return true;
             }
-            else if (!hasDefaultConstuctor)
+            else if (!hasDefaultConstructor)
             {
                 return false;
             }
@@ -149,11 +149,11 @@ namespace Sellerix.ByteParser.Generator
                     }
                     else if(methodSymbol.Parameters.Length == properties.Length)
                     {
-                        bool allParamters = true;
+                        bool allParameters = true;
 
                         for (int i = 0; i < methodSymbol.Parameters.Length; i++)
                         {
-                            bool paramterFound = false;
+                            bool parameterFound = false;
                             for (int j = 0; j < properties.Length; j++)
                             {
                                 // A parameter matches a member when the types are equal and the
@@ -168,15 +168,15 @@ namespace Sellerix.ByteParser.Generator
                                         // mapping is indexed by parameter position and holds a
                                         // member index.
                                         mapping[i] = j;
-                                        paramterFound = true;
+                                        parameterFound = true;
                                     }
                                 }
                             }
-                            allParamters &= paramterFound;
+                            allParameters &= parameterFound;
                         }
                         // The mapping is published only when every parameter found a member. A copy
                         // is published, since later constructors reuse the array.
-                        if (allParamters)
+                        if (allParameters)
                         {
                             propToCtor = mapping.ToArray();
                         }
