@@ -22,11 +22,11 @@ namespace Sellerix.ByteParser.Generator
             foreach (var attribute in attributeLists.SelectMany(list => list.Attributes))
             {
                 var attributeType = semanticModel.GetTypeInfo(attribute, mainState.context.CancellationToken).Type;
-                var propertyState = new InjectState
+                var injectState = new InjectState
                 {
                     isInjectAttribute = SymbolEqualityComparer.Default.Equals(attributeType, mainState.injectDataTypeAttributeType)
                 };
-                if (!propertyState.isInjectAttribute && !SymbolEqualityComparer.Default.Equals(attributeType, mainState.serializeAttributeType))
+                if (!injectState.isInjectAttribute && !SymbolEqualityComparer.Default.Equals(attributeType, mainState.serializeAttributeType))
                     continue;
 
                 if (attribute.ArgumentList is null)
@@ -36,7 +36,7 @@ namespace Sellerix.ByteParser.Generator
                 {
                     if (argument.Expression is TypeOfExpressionSyntax typeOfExpression)
                     {
-                        ProcessTypeDeclarationSyntax(typeOfExpression.Type, ref mainState, ref methodState, ref propertyState);
+                        ProcessTypeDeclarationSyntax(typeOfExpression.Type, ref mainState, ref methodState, ref injectState);
                         continue;
                     }
 
@@ -47,7 +47,7 @@ namespace Sellerix.ByteParser.Generator
                     // it again, so that its types fill the method's group.
                     if (!mainState.addedNamespaces.Contains(searchNamespace))
                         mainState.addedNamespaces.Add(searchNamespace);
-                    else if (!propertyState.isInjectAttribute)
+                    else if (!injectState.isInjectAttribute)
                         continue;
 
                     foreach (var typesInNamespace in mainState.receiver.TypesInNamespaces)
@@ -56,10 +56,10 @@ namespace Sellerix.ByteParser.Generator
                             continue;
 
                         foreach (var declaration in typesInNamespace.Value)
-                            ProcessTypeDeclarationSyntax(declaration, ref mainState, ref methodState, ref propertyState);
+                            ProcessTypeDeclarationSyntax(declaration, ref mainState, ref methodState, ref injectState);
                     }
 
-                    SearchTypesInNamespace(searchNamespace, ref mainState, ref methodState, ref propertyState);
+                    SearchTypesInNamespace(searchNamespace, ref mainState, ref methodState, ref injectState);
                 }
             }
         }

@@ -151,7 +151,7 @@ namespace Sellerix.ByteParser.Generator
         /// searchNamespace or one of its sub-namespaces. Types from project references are
         /// only gathered by the walker and are resolved after the reference loop.
         /// </summary>
-        private static void SearchTypesInNamespace(string searchNamespace, ref CollectorState mainState, ref MethodContext methodState, ref InjectState propertyState)
+        private static void SearchTypesInNamespace(string searchNamespace, ref CollectorState mainState, ref MethodContext methodState, ref InjectState injectState)
         {
             var walker = new Walker(mainState.context.CancellationToken);
 
@@ -189,7 +189,7 @@ namespace Sellerix.ByteParser.Generator
                                     // are processed; unresolved names are skipped.
                                     var symbol = mainState.context.Compilation.GetTypeByMetadataName(typeName);
                                     if (symbol is not null)
-                                        ProcessTypeDeclarationSyntax(symbol, ref mainState, ref methodState, ref propertyState);
+                                        ProcessTypeDeclarationSyntax(symbol, ref mainState, ref methodState, ref injectState);
                                 }
                             }
                         }
@@ -217,7 +217,7 @@ namespace Sellerix.ByteParser.Generator
                         if (namedType is null)
                             continue;
 
-                        ProcessTypeDeclarationSyntax(namedType, ref mainState, ref methodState, ref propertyState);
+                        ProcessTypeDeclarationSyntax(namedType, ref mainState, ref methodState, ref injectState);
                     }
                 }
             }
@@ -278,7 +278,7 @@ namespace Sellerix.ByteParser.Generator
         /// A type declaration resolves to its declared symbol. Any other node resolves to its
         /// converted type through methodState's semantic model, which must be set.
         /// </summary>
-        private static void ProcessTypeDeclarationSyntax(SyntaxNode node, ref CollectorState mainState, ref MethodContext methodState, ref InjectState propertyState)
+        private static void ProcessTypeDeclarationSyntax(SyntaxNode node, ref CollectorState mainState, ref MethodContext methodState, ref InjectState injectState)
         {
             ISymbol? symbol;
 
@@ -294,13 +294,13 @@ namespace Sellerix.ByteParser.Generator
             }
 
             if (symbol is INamedTypeSymbol namedType)
-                ProcessTypeDeclarationSyntax(namedType, ref mainState, ref methodState, ref propertyState);
+                ProcessTypeDeclarationSyntax(namedType, ref mainState, ref methodState, ref injectState);
         }
 
         private static void ProcessTypeDeclarationSyntax(INamedTypeSymbol namedType,
                                                          ref CollectorState mainState,
                                                          ref MethodContext methodState,
-                                                         ref InjectState propertyState)
+                                                         ref InjectState injectState)
         {
             // Abstract types, interfaces included, are never collected.
             if (namedType.IsAbstract)
@@ -322,7 +322,7 @@ namespace Sellerix.ByteParser.Generator
 
             // Grouping needs both the inject flag and a method. A type reached twice for the same
             // method is appended twice.
-            if (propertyState.isInjectAttribute)
+            if (injectState.isInjectAttribute)
             {
                 if (methodState.methodDeclaration is not null)
                 {

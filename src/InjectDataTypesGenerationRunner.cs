@@ -77,16 +77,16 @@ namespace Sellerix.ByteParser.Generator
             INamedTypeSymbol listSymbol,
             INamedTypeSymbol dictionarySymbol)
         {
-            if (typeInfo is not DTOTypeInfo ddd)
+            if (typeInfo is not DTOTypeInfo dtoTypeInfo)
             {
                 yield break;
             }
 
-            foreach (var it in ddd.Properties)
+            foreach (var property in dtoTypeInfo.Properties)
             {
                 // Arrays, pointers and type parameters are not named types, so those properties
                 // are skipped.
-                if (it.PropertySymbol.Type is not INamedTypeSymbol propType)
+                if (property.PropertySymbol.Type is not INamedTypeSymbol propType)
                 {
                     continue;
                 }
