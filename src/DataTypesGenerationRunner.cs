@@ -29,8 +29,6 @@ namespace Sellerix.ByteParser.Generator
             BaseDTORefDataTypeGenerator = new IBaseDTORefDataTypeGenerator();
             BaseDTOValueTypeDataTypeGenerator = new IBaseDTOValueTypeDataTypeGenerator();
             EnumDataTypeGenerator = new EnumDataTypeGenerator();
-
-            ExecutionContext = executionContext;
         }
 
         /// <summary>

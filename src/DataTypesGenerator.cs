@@ -108,8 +108,7 @@ namespace Sellerix.ByteParser.Generator
 
 
             // First get all of the nodes that are marked with an attribute that is decorated using the GenerateDataTypeAttribute attribute. 
-            var receiver = context.SyntaxReceiver;
-            mainState.receiver = receiver as SyntaxReceiver;
+            mainState.receiver = context.SyntaxReceiver as SyntaxReceiver;
             // GetTypeByMetadataName yields null when a name is absent or is defined in more than
             // one referenced assembly. Any such gap ends collection with an empty set rather than
             // partial output.
@@ -285,11 +284,11 @@ namespace Sellerix.ByteParser.Generator
             if (node is BaseTypeDeclarationSyntax baseTypeDeclaration)
             {
                 SemanticModel typeDeclarationSemanticModel = mainState.context.Compilation.GetSemanticModel(baseTypeDeclaration.SyntaxTree);
-                symbol = ModelExtensions.GetDeclaredSymbol(typeDeclarationSemanticModel, baseTypeDeclaration);
+                symbol = typeDeclarationSemanticModel.GetDeclaredSymbol(baseTypeDeclaration);
             }
             else
             {
-                Microsoft.CodeAnalysis.TypeInfo typeInfo = ModelExtensions.GetTypeInfo(methodState.compilationSemanticModel, node);
+                Microsoft.CodeAnalysis.TypeInfo typeInfo = methodState.compilationSemanticModel.GetTypeInfo(node);
                 symbol = typeInfo.ConvertedType;
             }
 

@@ -32,7 +32,7 @@ namespace Sellerix.ByteParser.Generator
 
         public void BeginScope()
         {
-            _writer.WriteLine($"{{");
+            _writer.WriteLine("{");
             // Indent rises after the opening brace and falls before the closing one, so braces
             // line up with their header line.
             _writer.Indent++;
@@ -41,12 +41,12 @@ namespace Sellerix.ByteParser.Generator
         public void EndScope()
         {
             _writer.Indent--;
-            _writer.WriteLine($"}}");
+            _writer.WriteLine("}");
         }
 
         public void BeginMethod(string nameAndSignature)
         {
-            _writer.WriteLine($"{nameAndSignature}");
+            _writer.WriteLine(nameAndSignature);
             BeginScope();
         }
 
@@ -57,7 +57,7 @@ namespace Sellerix.ByteParser.Generator
 
         public void BeginType(string typeSignature)
         {
-            _writer.WriteLine($"{typeSignature}");
+            _writer.WriteLine(typeSignature);
             BeginScope();
         }
 

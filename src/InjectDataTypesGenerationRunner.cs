@@ -153,19 +153,15 @@ namespace Sellerix.ByteParser.Generator
                         break;
 
                     case ClassDeclarationSyntax cds:
-                        var className = cds.Identifier.ValueText;
-                        path = $"{cds.Modifiers.ToFullString()} class {className} {cds.TypeParameterList?.ToFullString()}";
+                        path = $"{cds.Modifiers.ToFullString()} class {cds.Identifier.ValueText} {cds.TypeParameterList?.ToFullString()}";
                         break;
 
                     case StructDeclarationSyntax sds:
-                        var name = sds.Identifier.ValueText;
-                        path = $"{sds.Modifiers.ToFullString()} struct {name} {sds.TypeParameterList?.ToFullString()}";
+                        path = $"{sds.Modifiers.ToFullString()} struct {sds.Identifier.ValueText} {sds.TypeParameterList?.ToFullString()}";
                         break;
 
                     case RecordDeclarationSyntax rds:
-                        var recordName = rds.Identifier.ValueText;
-
-                        path = $"{rds.Modifiers.ToFullString()} record {recordName} {rds.TypeParameterList?.ToFullString()}";
+                        path = $"{rds.Modifiers.ToFullString()} record {rds.Identifier.ValueText} {rds.TypeParameterList?.ToFullString()}";
                         break;
                 }
             }
